@@ -117,7 +117,7 @@ namespace Bioverse
                 for (int j = 0; j < GenoType[i].Count; j++)
                 {
                     IGene gene = GenoType[i][j];
-                    if (gene.Codons[2] != Processor.GetCommandCode(Command.JUMP) && gene.Codons[2] != Processor.GetCommandCode(Command.GOTO)) continue;
+                    if (gene.Codons[2] != Processor.GetCommandCode(Command.jumpIf) && gene.Codons[2] != Processor.GetCommandCode(Command.setPP)) continue;
                     // Get the address to be jumped to.
                     byte address = gene.Codons[1];
                     // If no gene has that address, the index is -1 and the target becomes one

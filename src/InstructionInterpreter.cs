@@ -44,43 +44,43 @@ namespace Bioverse
             // In the phenotype, index 1 holds the command and index 0 the parameter.
             switch (Processor.GetCommandFromCode(instruction[1]))
             {
-                case Common.Command.ADD:
+                case Common.Command.add:
                     // Operands are the second-from-top (-2) and the top (-1) of the stack, so the
                     // text shows them in that order.
                     return String.Format("{0} + {1}", this._processor.GetStackValue(-2), this._processor.GetStackValue(-1));
-                case Common.Command.SUB:
+                case Common.Command.subtract:
                     return String.Format("{0} - {1}", this._processor.GetStackValue(-2), this._processor.GetStackValue(-1));
-                case Common.Command.AND:
+                case Common.Command.and:
                     return String.Format("{0} && {1}", this._processor.GetStackValue(-2), this._processor.GetStackValue(-1));
-                case Common.Command.OR:
+                case Common.Command.or:
                     return String.Format("{0} || {1}", this._processor.GetStackValue(-2), this._processor.GetStackValue(-1));
-                case Common.Command.EQ:
+                case Common.Command.compare:
                     return String.Format("Compare {0} to {1}", this._processor.GetStackValue(-2), this._processor.GetStackValue(-1));
-                case Common.Command.MOVE:
+                case Common.Command.move:
                     return String.Format("Move {0}", this._getDirection());
-                case Common.Command.CJUMP:
+                case Common.Command.@if:
                     return String.Format("If compare flag is {0} set (true)", Processor.GetBooleanOperatorFromCode(instruction[0]));
-                case Common.Command.JUMP:
+                case Common.Command.jumpIf:
                     return String.Format("Jump to {0} if (false)", instruction[0]);
-                case Common.Command.SETB:
+                case Common.Command.setGB:
                     return String.Format("RegB := {0}", instruction[0]);
-                case Common.Command.WRITE:
+                case Common.Command.write:
                     // The value comes from the top of the stack and the address from the one below
                     // it.
                     return String.Format("Write {0} to address: {1}", this._processor.GetStackValue(-1), this._processor.GetStackValue(-2));
-                case Common.Command.PUSHB:
+                case Common.Command.push:
                     return String.Format("Push {0} to the stack", this._regb);
-                case Common.Command.PUSHVALUE:
+                case Common.Command.pushByAddress:
                     return String.Format("Push value from address {0} to the stack", this._regb);
-                case Common.Command.PUSH:
+                case Common.Command.pushParam:
                     return String.Format("Push param {0} to the stack", instruction[0]);
-                case Common.Command.POP:
+                case Common.Command.pop:
                     return String.Format("Pop {0} to RegB", this._processor.GetStackValue(-1));
-                case Common.Command.POPVALUE:
+                case Common.Command.popByAddress:
                     return String.Format("Pop from address {0} to RegB", this._processor.GetStackValue(-1));
-                case Common.Command.PROC:
+                case Common.Command.call:
                     return String.Format("Call procedure on chromosome {0}", instruction[0]);
-                case Common.Command.SENSE:
+                case Common.Command.sense:
                     return String.Format("Sense {0}", this._getDirection());
                 // Commands not listed here produce an empty string.
                 default:

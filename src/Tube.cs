@@ -332,7 +332,7 @@ namespace Bioverse {
             // Grants this round's instruction budget before the organism acts.
             organism.Cycle += NumberOfCycles;
             switch (organism.Act()) {
-                case OrganismState.Reproduce:
+                case OrganismState.ReadyToSplit:
                     // The parent pays the offspring's critical mass out of its energy.
                     organism.Energy -= _copyOrganism(organism);
                     break;
@@ -375,9 +375,9 @@ namespace Bioverse {
             var midX = (Columns / 3);
             var bottomY = (midX*2);
 
-            Region r1 = new Region(midX,3,5,10,rows:Rows);
-            Region r2 = new Region(bottomY, midX, 5, 10, rows: Rows);
-             Region r3 = new Region(Columns - 3, bottomY, 5, 10, rows: Rows);
+            Region r1 = new Region(midX,3,5,10,columns:Rows);
+            Region r2 = new Region(bottomY, midX, 5, 10, columns: Rows);
+             Region r3 = new Region(Columns - 3, bottomY, 5, 10, columns: Rows);
             r1.Resources = _resources;
             r2.Resources = _resources;
             r3.Resources = _resources;

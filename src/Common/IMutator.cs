@@ -1,0 +1,9 @@
+namespace Common
+{
+    public interface IMutator
+    {
+        bool ShouldMutate();
+
+        bool ShouldDelete();
+    }
+}

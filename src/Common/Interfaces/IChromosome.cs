@@ -1,0 +1,9 @@
+namespace Common.Interfaces
+{
+    public interface IChromosome
+    {
+        IGene[] Genes { get; set; }
+
+        IChromosome Clone();
+    }
+}

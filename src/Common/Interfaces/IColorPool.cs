@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Common.Interfaces
+{
+    public interface IColorPool
+    {
+        List<IGene> Colors { get; set; }
+
+        string Name { get; set; }
+    }
+}

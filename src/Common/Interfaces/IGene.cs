@@ -1,0 +1,13 @@
+using System;
+
+namespace Common.Interfaces
+{
+    public interface IGene
+    {
+        byte[] Codons { get; set; }
+
+        IGene Clone();
+
+        void Mutate(Random Seed);
+    }
+}

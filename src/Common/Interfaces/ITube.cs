@@ -1,0 +1,9 @@
+namespace Common.Interfaces
+{
+    public interface ITube
+    {
+        int Rows { get; }
+
+        int Columns { get; }
+    }
+}
