@@ -64,8 +64,7 @@ namespace Bioverse
         /// <summary>
         /// First picks genes to duplicate, then for each pick either deletes the original or
         /// inserts a clone in front of the gene with the same address. Jumps and addresses are
-        /// renumbered only if some gene was picked. The return value is the number of chromosomes,
-        /// not the number of genes.
+        /// renumbered only if some gene was picked. The return value is the number of genes.
         /// </summary>
         internal static int GeneDuplication(List<IGene>[] GenoType, IMutator Mutator)
         {
@@ -102,7 +101,7 @@ namespace Bioverse
                 }
             }
             if (rewire) _rewireGenoType(GenoType);
-            return GenoType.Count();
+            return GenoType.Sum(x => x.Count);
         }
 
         /// <summary>

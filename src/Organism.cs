@@ -101,7 +101,7 @@ namespace Bioverse
         public void CreateGenome(List<IGene>[] genotype)
         {
             Genotype = genotype;
-            CriticalMass = Genotype.Count();
+            CriticalMass = Genotype.Sum(x => x.Count);
             _createEnzymes();
             _processor.CreatePhenotype(Genotype);
         }
@@ -221,7 +221,7 @@ namespace Bioverse
                 }
             }
             // Duplication runs after enzymes are set, so cloned or deleted genes do not change the
-            // enzyme table. CriticalMass here is the number of chromosomes.
+            // enzyme table.
             this.CriticalMass = Gene.GeneDuplication(this.Genotype, mutator);
             this._processor.CreatePhenotype(Genotype);
         }
@@ -263,9 +263,8 @@ namespace Bioverse
                 genotype[i] = new List<IGene>();
                 int j = 0;
                 IGene gene = chromosomes[i].Genes[j];
-                // A chromosome is read until the first null or 256 slots. It is not checked
-                // against the array length, so the Genes array must have a null or a slot past the
-                // last read index. Genes whose command is 255 are skipped and not counted.
+                // A chromosome is read until the first null, 256 slots or the end of the array.
+                // Genes whose command is 255 are skipped and not counted.
                 while (gene != null && j < 256)
                 {
                     if (gene.Codons[2] != 255)
@@ -279,7 +278,7 @@ namespace Bioverse
                         }
                     }
                     j++;
-                    gene = chromosomes[i].Genes[j];
+                    gene = j < chromosomes[i].Genes.Length ? chromosomes[i].Genes[j] : null;
 
                 }
             }

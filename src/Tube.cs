@@ -96,12 +96,13 @@ namespace Bioverse {
 
         #region Serialization related methods
         public void GetObjectData(SerializationInfo info, StreamingContext context) {
-            // The cast to Organism fails for any other IOrganism implementation; Regions, the
-            // random source and the locks are not saved and are rebuilt on load.
+            // The cast to Organism fails for any other IOrganism implementation; the random
+            // source and the locks are not saved and are rebuilt on load.
             info.AddValue("_organisms", _organisms.ConvertAll(o => (Organism)o),typeof(List<Organism>));
             info.AddValue("_offsprings", _offsprings.ConvertAll(o => (Organism)o), typeof(List<Organism>));
             info.AddValue("_deceaseds", _deceaseds.ConvertAll(o => (Organism)o), typeof(List<Organism>));
             info.AddValue("_resources", _resources,typeof(Resource[,]));
+            info.AddValue("_regions", _regions, typeof(List<IRegion>));
             info.AddValue("NumberOfCycles", NumberOfCycles, typeof(int));
             info.AddValue("NumberOfResources", NumberOfResources, typeof(int));
             info.AddValue("SimulationLength", SimulationLength, typeof(int));
@@ -134,6 +135,7 @@ namespace Bioverse {
             _serializedOffsprings = info.GetValue("_offsprings", typeof(List<Organism>));
             _serializedDeceaseds = info.GetValue("_deceaseds",typeof(List<Organism>));
             _resources = (Resource[,])info.GetValue("_resources", typeof(Resource[,]));
+            _regions = (List<IRegion>)info.GetValue("_regions", typeof(List<IRegion>));
             NumberOfCycles = (int)info.GetValue("NumberOfCycles", typeof(int));
             NumberOfResources = (int)info.GetValue("NumberOfResources", typeof(int));
             SimulationLength = (int)info.GetValue("SimulationLength", typeof(int));
@@ -181,8 +183,8 @@ namespace Bioverse {
                 i.TestTube = this;
                 i.ResourceTable = _resources;
             }
-            // Regions are rebuilt from Rows and Columns; since _regions is null after loading, the
-            // default color pools are used, not any that were changed before saving.
+            // Regions are rebuilt from Rows and Columns on the restored grid and keep the color
+            // pools that were saved.
             _createDefaultRegions();
         }
         #endregion
@@ -205,7 +207,8 @@ namespace Bioverse {
        /// <param name="o"></param>
         public void Simulate(object o) {
             // Serial order: clear last round's lists, act every organism, then apply births and
-            // deaths, so the list is never modified while it is being enumerated.
+            // deaths, so the list is never modified while it is being enumerated. Births are
+            // cleared once added, so they are not counted twice.
             _offsprings.Clear();
             _deceaseds.Clear();
             foreach (var currentOrganism in _organisms) {
@@ -213,6 +216,7 @@ namespace Bioverse {
             }
             for (int i = 0; i < _offsprings.Count; i++)
                 _addOrganism(_offsprings[i]);
+            _offsprings.Clear();
             for (int i = 0; i < _deceaseds.Count; i++)
                 _removeOrganism(_deceaseds[i]);
         }
@@ -417,8 +421,8 @@ namespace Bioverse {
             Random random = new Random();
             int remainder = 0;
             // Mass is returned in BaseMass-sized units; with mass 23 and BaseMass 5 that gives 4
-            // resources and a remainder of 3. The byte cast wraps a quotient above 255.
-            int quotient = (byte)Math.DivRem(organism.CriticalMass+organism.Energy,BaseMass,out remainder);
+            // resources and a remainder of 3.
+            int quotient = Math.DivRem(organism.CriticalMass+organism.Energy,BaseMass,out remainder);
             // Regional spawn puts the returned mass back in the organism's own region; otherwise
             // each unit goes to a random region.
             if (RegionalSpawn)
@@ -443,11 +447,10 @@ namespace Bioverse {
             lock (_offspingLock) {
                 Organism offspring = null;
                 if (RegionalSpawn) {
-                    // The x range is 2 to Columns - 4 inclusive; Columns must be above 5 or Next
-                    // throws.
-                    offspring = new Organism(_random.Next(2, Columns - 3), _getRegion(parent).GetRandomY(_random));
+                    // The x range is 2 to Rows - 4 inclusive; Rows must be above 5 or Next throws.
+                    offspring = new Organism(_random.Next(2, Rows - 3), _getRegion(parent).GetRandomY(_random));
                 } else {
-                    offspring = new Organism(_random.Next(2, Columns - 3), _random.Next(2, Rows - 3));
+                    offspring = new Organism(_random.Next(2, Rows - 3), _random.Next(2, Columns - 3));
                 }
                 _offsprings.Add(offspring);
                 offspring.Inherit(parent, MutationRate);
