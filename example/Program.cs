@@ -33,7 +33,7 @@ namespace Example
                 _simulate(tube);
             }
             tube.TubeInfo().ForEach(Console.WriteLine);
-            IOrganism living = tube.GetOrganisms().FirstOrDefault();
+            IOrganism living = tube.GetOrganisms().Except(tube.GetDeceased()).FirstOrDefault();
             if (living != null)
             {
                 Console.WriteLine(living);
