@@ -8,7 +8,7 @@ namespace Common
 {
     public static class Extensions
     {
-        private const BindingFlags InstanceFields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        private const BindingFlags INSTANCE_FIELDS = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         /// <summary>
         /// Creates a jagged array of type T with one length for each level, for example
@@ -76,7 +76,7 @@ namespace Common
 
         private static IEnumerable<FieldInfo> _serializableFields<T>()
         {
-            return typeof(T).GetFields(InstanceFields).Where(x => !x.IsDefined(typeof(Bioverse.Unserializable), false));
+            return typeof(T).GetFields(INSTANCE_FIELDS).Where(x => !x.IsDefined(typeof(Bioverse.Unserializable), false));
         }
 
         private static object _createJaggedArray(Type elementType, int level, int[] lengths)

@@ -50,6 +50,17 @@ namespace Simulation.Tests
             return grid;
         }
 
+        /// <summary>
+        /// Puts a pixel of mass 9 in the colour under the organism and returns what it senses.
+        /// </summary>
+        internal static byte SenseColor(Organism organism, Gene color)
+        {
+            Resource[,] grid = Grid(10, 10);
+            grid[organism.PositionX, organism.PositionY].TryAddPixel(color, 9, organism.PositionX, organism.PositionY);
+            organism.ResourceTable = grid;
+            return organism.Sense(0, 0);
+        }
+
         internal static int Mass(Tube tube)
         {
             return tube.GetOrganisms().Sum(x => x.CriticalMass + x.Energy) + tube.GetResources().Sum(x => x.Mass);

@@ -26,10 +26,7 @@ namespace Simulation.Tests
 
             Assert.Equal(4, organism.CriticalMass);
             Assert.Equal(new[] { 2, 2 }, organism.Genotype.Select(x => x.Count));
-            Resource[,] grid = Grid(10, 10);
-            grid[5, 6].TryAddPixel(Red, 9, 5, 6);
-            organism.ResourceTable = grid;
-            Assert.Equal(9, organism.Sense(0, 1));
+            Assert.Equal(9, SenseColor(organism, Red));
 
             string[] phenotype = organism.PrintPhenotype();
             Assert.Equal(512, phenotype.Length);
@@ -49,10 +46,7 @@ namespace Simulation.Tests
             });
 
             Assert.Equal(3, organism.CriticalMass);
-            Resource[,] grid = Grid(10, 10);
-            grid[5, 5].TryAddPixel(Blue, 4, 5, 5);
-            organism.ResourceTable = grid;
-            Assert.Equal(4, organism.Sense(0, 0));
+            Assert.Equal(9, SenseColor(organism, Blue));
         }
 
         [Fact]
@@ -175,10 +169,7 @@ namespace Simulation.Tests
             Assert.Equal(Codons(parent.Genotype[0]), Codons(child.Genotype[0]));
             Assert.NotSame(parent.Genotype[0][0], child.Genotype[0][0]);
             Assert.Equal(3, child.CriticalMass);
-            Resource[,] grid = Grid(10, 10);
-            grid[5, 5].TryAddPixel(Red, 4, 5, 5);
-            child.ResourceTable = grid;
-            Assert.Equal(4, child.Sense(0, 0));
+            Assert.Equal(9, SenseColor(child, Red));
         }
 
         [Fact]

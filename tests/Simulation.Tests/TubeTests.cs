@@ -23,17 +23,26 @@ namespace Simulation.Tests
             }
         }
 
-        [Fact]
-        public void SimulateSplitsTheFedAndGivesAllOfTheDeadsMassBack()
+        /// <summary>
+        /// A tube without mutation holding a parent that splits and an organism that dies.
+        /// </summary>
+        private static Tube _tubeWithParentAndDying(out Organism parent, out Organism dying)
         {
             Tube tube = new Tube { MutationRate = 0 };
-            Organism parent = Splitter(10, 10);
-            Organism dying = Splitter(20, 20);
+            parent = Splitter(10, 10);
+            dying = Splitter(20, 20);
             tube.AddOrganism(parent);
             tube.AddOrganism(dying);
             parent.Energy = 20;
-            dying.Energy = 1298;
             dying.LifeTime = 1;
+            return tube;
+        }
+
+        [Fact]
+        public void SimulateSplitsTheFedAndGivesAllOfTheDeadsMassBack()
+        {
+            Tube tube = _tubeWithParentAndDying(out Organism parent, out Organism dying);
+            dying.Energy = 1298;
             int total = Mass(tube);
             int grid = tube.GetResources().Sum(x => x.Mass);
 
@@ -72,13 +81,7 @@ namespace Simulation.Tests
         [Fact]
         public void SimulateParallelAppliesBirthsAndDeathsOnTheNextCall()
         {
-            Tube tube = new Tube { MutationRate = 0 };
-            Organism parent = Splitter(10, 10);
-            Organism dying = Splitter(20, 20);
-            tube.AddOrganism(parent);
-            tube.AddOrganism(dying);
-            parent.Energy = 20;
-            dying.LifeTime = 1;
+            Tube tube = _tubeWithParentAndDying(out Organism parent, out Organism dying);
             int total = Mass(tube);
             ParallelProcessing<IOrganism> parallel = new ParallelProcessing<IOrganism>(tube.ProcessOrganism);
 
