@@ -90,8 +90,9 @@ namespace Bioverse
                     if (mutator.ShouldDelete())
                     {
                         // When a gene is deleted, only its first reference is removed. This runs
-                        // before the insert, so a deleted gene is never cloned.
-                        GenoType[i].Remove(duplicates[i][j]);
+                        // before the insert, so a deleted gene is never cloned. A chromosome's last
+                        // gene is kept, so no chromosome becomes empty.
+                        if (GenoType[i].Count > 1) GenoType[i].Remove(duplicates[i][j]);
                         continue;
                     }
                     // Addresses can repeat after a clone is inserted, so the match is the first

@@ -678,7 +678,7 @@ namespace Bioverse
                 }
 
                 int i1 = 0;
-                while (genoType[ChromosomeIndex][i1]
+                while (i1 < genoType[ChromosomeIndex].Count - 1 && genoType[ChromosomeIndex][i1]
                                      .Codons[GENOTYPE_INSTRUCTION_CODON] == CONST_CODE)
                 {
                     i1++;

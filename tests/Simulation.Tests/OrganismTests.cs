@@ -183,6 +183,14 @@ namespace Simulation.Tests
             Assert.Equal(before, Codons(parent.Genotype[0]));
             Assert.NotEqual(before.Select(x => (x[1], x[2])), Codons(child.Genotype[0]).Select(x => (x[1], x[2])));
             Assert.Equal(child.Genotype[0].Count, child.CriticalMass);
+
+            // A one-gene chromosome is picked every time and its deletion drawn half of the time.
+            Organism single = Organism(5, 5, CommandGene(10, 0, Command.consume));
+            for (int i = 0; i < 20; i++)
+            {
+                child.Inherit(single, 1);
+                Assert.NotEmpty(child.Genotype[0]);
+            }
         }
     }
 }

@@ -79,7 +79,8 @@ namespace Simulation.Tests
             this._processor.CreatePhenotype(new[]
             {
                 new List<IGene> { CommandGene(10, 0, Command.consume) },
-                new List<IGene> { CommandGene(20, 0, Command.consume) }
+                new List<IGene> { CommandGene(20, 0, Command.consume) },
+                new List<IGene> { new Gene(30, 7, Processor.CONST_CODE) }
             });
             Assert.Equal(new byte[] { 0, 9 }, this._processor.GetCurrentGeneAddress());
 
@@ -87,6 +88,9 @@ namespace Simulation.Tests
             Assert.Equal(new byte[] { 1, 19 }, this._processor.GetCurrentGeneAddress());
             this._processor.ExecuteAdHocCommand(Command.@return, 0);
             Assert.Equal(new byte[] { 0, 9 }, this._processor.GetCurrentGeneAddress());
+
+            this._processor.ExecuteAdHocCommand(Command.call, 2);
+            Assert.Equal(new byte[] { 2, 29 }, this._processor.GetCurrentGeneAddress());
         }
 
         [Fact]
