@@ -589,7 +589,7 @@ namespace Bioverse
         {
             this._phenoType = new byte[1][][];
             this._phenoType[0] = new byte[256][];
-            for (int i = 0; i < 255; i++)
+            for (int i = 0; i < 256; i++)
             {
                 this._phenoType
                     [BASE_CHROMOSOME]

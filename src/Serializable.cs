@@ -207,14 +207,14 @@ namespace Bioverse
         public bool TryAddPixel(
                     Common.Interfaces.IGene PixelColor, byte NewMass, int X, int Y)
         {
-            this._red = PixelColor.Codons[0];
-            this._green = PixelColor.Codons[1];
-            this._blue = PixelColor.Codons[2];
             byte PotentialNewMass = (byte)(this._mass + NewMass);
             if (PotentialNewMass < this._mass)
                 return false;
             else
             {
+                this._red = PixelColor.Codons[0];
+                this._green = PixelColor.Codons[1];
+                this._blue = PixelColor.Codons[2];
                 this._mass = PotentialNewMass;
                 this._exists = true;
                 this.PositionX = X;

@@ -114,6 +114,7 @@ namespace Bioverse {
             info.AddValue("_idCounter",_idCounter, typeof(int));
             info.AddValue("_simulatedOrganisms", _simulatedOrganisms, typeof(float));
             info.AddValue("ParalellProcessing",ParalellProcessing,typeof(bool));
+            info.AddValue("RegionalSpawn", RegionalSpawn, typeof(bool));
             info.AddValue("LifeMultiplier", LifeMultiplier, typeof(float));
             info.AddValue("MoveMultiplier", MoveMultiplier, typeof(float));
             info.AddValue("MutationRate", MutationRate, typeof(float));
@@ -147,6 +148,7 @@ namespace Bioverse {
             _idCounter = (int)info.GetValue("_idCounter", typeof(int));
             _simulatedOrganisms = (float)info.GetValue("_simulatedOrganisms", typeof(float));
             ParalellProcessing = (bool)info.GetValue("ParalellProcessing", typeof(bool));
+            RegionalSpawn = (bool)info.GetValue("RegionalSpawn", typeof(bool));
             LifeMultiplier = (float)info.GetValue("LifeMultiplier", typeof(float));
             MoveMultiplier = (float)info.GetValue("MoveMultiplier", typeof(float));
             MutationRate = (float)info.GetValue("MutationRate", typeof(float));
