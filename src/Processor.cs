@@ -7,7 +7,7 @@ namespace Bioverse
 {
     public class Processor : Common.IProcessor
     {
-        #region Confidence
+        #region Constants
 
         public byte[][][] PhenoType { get { return _phenoType; } set { _phenoType = value; } }
 
@@ -40,30 +40,30 @@ namespace Bioverse
                     ByteConstants, byte
                 > Constants = new System.Collections.Generic.Dictionary<ByteConstants, byte>()
                 {
-                    {ByteConstants.BASE_CHROMOSOME, 0 },
-                    {ByteConstants.REGA, 0 },
-                    {ByteConstants.REGB, 1 },
-                    {ByteConstants.REGC, 2 },
-                    {ByteConstants.PROGRAM_POINTER, 3 },
-                    {ByteConstants.CHROMOSOME_POINTER, 4 },
-                    {ByteConstants.STACK_POINTER, 5 },
-                    {ByteConstants.PHENOTYPE_DATA_CODON, 0 },
-                    {ByteConstants.PHENOTYPE_INSTRUCTION_CODON, 1 },
-                    {ByteConstants.PHENOTYPE_STACK_CODON, 1 },
-                    {ByteConstants.DEFAULT_INSTRUCTION_CODE, 255 },
-                    {ByteConstants.CONST_CODE, 99 },
-                    {ByteConstants.MOVE_CODE, 16 },
-                    {ByteConstants.NO_OPERATION, 0 },
-                    {ByteConstants.EQUAL_BYTE, 0 },
-                    {ByteConstants.GREATER_BYTE, 1 },
-                    {ByteConstants.LESSER_BYTE, 2 },
-                    {ByteConstants.ADDRESS_CODON, 0 },
-                    {ByteConstants.GENOTYPE_DATA_CODON, 1 },
-                    {ByteConstants.GENOTYPE_INSTRUCTION_CODON, 2 },
-                    {ByteConstants.GENOTYPE_STACK_CODON, 2 },
-                    {ByteConstants.TRUE, 1 },
-                    {ByteConstants.FALSE, 0 },
-                    {ByteConstants.STARTING_ADDRESS, 5 }
+                    {ByteConstants.BASE_CHROMOSOME, BASE_CHROMOSOME },
+                    {ByteConstants.REGA, REGA },
+                    {ByteConstants.REGB, REGB },
+                    {ByteConstants.REGC, REGC },
+                    {ByteConstants.PROGRAM_POINTER, PROGRAM_POINTER },
+                    {ByteConstants.CHROMOSOME_POINTER, CHROMOSOME_POINTER },
+                    {ByteConstants.STACK_POINTER, STACK_POINTER },
+                    {ByteConstants.PHENOTYPE_DATA_CODON, PHENOTYPE_DATA_CODON },
+                    {ByteConstants.PHENOTYPE_INSTRUCTION_CODON, PHENOTYPE_INSTRUCTION_CODON },
+                    {ByteConstants.PHENOTYPE_STACK_CODON, PHENOTYPE_STACK_CODON },
+                    {ByteConstants.DEFAULT_INSTRUCTION_CODE, DEFAULT_INSTRUCTION_CODE },
+                    {ByteConstants.CONST_CODE, CONST_CODE },
+                    {ByteConstants.MOVE_CODE, MOVE_CODE },
+                    {ByteConstants.NO_OPERATION, NO_OPERATION },
+                    {ByteConstants.EQUAL_BYTE, EQUAL_BYTE },
+                    {ByteConstants.GREATER_BYTE, GREATER_BYTE },
+                    {ByteConstants.LESSER_BYTE, LESSER_BYTE },
+                    {ByteConstants.ADDRESS_CODON, ADDRESS_CODON },
+                    {ByteConstants.GENOTYPE_DATA_CODON, GENOTYPE_DATA_CODON },
+                    {ByteConstants.GENOTYPE_INSTRUCTION_CODON, GENOTYPE_INSTRUCTION_CODON },
+                    {ByteConstants.GENOTYPE_STACK_CODON, GENOTYPE_STACK_CODON },
+                    {ByteConstants.TRUE, TRUE },
+                    {ByteConstants.FALSE, FALSE },
+                    {ByteConstants.STARTING_ADDRESS, STARTING_ADDRESS }
                 };
         #endregion
 
@@ -588,7 +588,7 @@ namespace Bioverse
         public void CreateBlankPhenotype(byte regA, byte regB, byte regC)
         {
             this._phenoType = new byte[1][][];
-            this._phenoType[0] = new byte[256][];
+            this._phenoType[BASE_CHROMOSOME] = new byte[256][];
             for (int i = 0; i < 256; i++)
             {
                 this._phenoType
