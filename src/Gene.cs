@@ -66,10 +66,9 @@ namespace Bioverse
         /// inserts a clone in front of the gene with the same address. Jumps and addresses are
         /// renumbered only if some gene was picked. The return value is the number of genes.
         /// </summary>
-        internal static int GeneDuplication(List<IGene>[] GenoType, IMutator Mutator)
+        internal static int GeneDuplication(List<IGene>[] GenoType, IMutator mutator)
         {
             List<IGene>[] duplicates = new List<IGene>[GenoType.Length];
-            IMutator mutator = Mutator;
             bool rewire = false;
             for (int i = 0; i < GenoType.Length; i++)
             {
@@ -97,8 +96,8 @@ namespace Bioverse
                     }
                     // Addresses can repeat after a clone is inserted, so the match is the first
                     // gene with that address. This is the clone when it was inserted earlier.
-                    int oldlocation = GenoType[i].FindIndex(x => x.Codons[(int)Processor.Constants[ByteConstants.ADDRESS_CODON]] == duplicates[i][j].Codons[(int)Processor.Constants[ByteConstants.ADDRESS_CODON]]);
-                    GenoType[i].Insert(oldlocation, (IGene)duplicates[i][j].Clone());
+                    int oldlocation = GenoType[i].FindIndex(x => x.Codons[Processor.Constants[ByteConstants.ADDRESS_CODON]] == duplicates[i][j].Codons[Processor.Constants[ByteConstants.ADDRESS_CODON]]);
+                    GenoType[i].Insert(oldlocation, duplicates[i][j].Clone());
                 }
             }
             if (rewire) _rewireGenoType(GenoType);

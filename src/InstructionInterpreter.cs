@@ -38,7 +38,6 @@ namespace Bioverse
 
         public string Interpret()
         {
-            string explain = "";
             byte[] currentAddress = this._processor.GetCurrentGeneAddress();
             byte[] instruction = this._processor.PhenoType[currentAddress[0]][currentAddress[1]];
             // In the phenotype, index 1 holds the command and index 0 the parameter.
@@ -86,7 +85,7 @@ namespace Bioverse
                 default:
                     break;
             }
-            return explain;
+            return "";
         }
 
         /// <summary>

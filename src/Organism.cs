@@ -58,8 +58,7 @@ namespace Bioverse
         public Organism(SerializationInfo info, StreamingContext context)
         {
             this._processor = new Processor(this);
-            byte[][][] phenotype = (byte[][][])info.GetValue("PhenoType", typeof(byte[][][]));
-            this._processor.PhenoType = phenotype;
+            this._processor.PhenoType = (byte[][][])info.GetValue("PhenoType", typeof(byte[][][]));
             this.PositionX = (int)info.GetValue("PositionX", typeof(int));
             this.PositionY = (int)info.GetValue("PositionY", typeof(int));
             this.ID = (int)info.GetValue("ID", typeof(int));
@@ -184,8 +183,7 @@ namespace Bioverse
         {
             // Lifetime is decremented on every call. Once it drops below 1, the processor no
             // longer runs and Dead is returned, but the stored state does not change.
-            int lifetime = --LifeTime;
-            if (lifetime < 1) return OrganismState.Dead;
+            if (--LifeTime < 1) return OrganismState.Dead;
             else
                 _processor.Process();
             return _state;
@@ -205,7 +203,7 @@ namespace Bioverse
                 this.Genotype[i] = new List<IGene>();
                 for (int j = 0; j < genotype[i].Count; j++)
                 {
-                    IGene gene = (IGene)genotype[i][j].Clone();
+                    IGene gene = genotype[i][j].Clone();
                     if (mutator.ShouldMutate())
                     {
                         gene.Mutate(mutator.Random);

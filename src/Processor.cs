@@ -538,9 +538,7 @@ namespace Bioverse
         /// <param name="parameter">The parameter.</param>
         public void ExecuteAdHocCommand(Common.Command command, byte parameter)
         {
-            byte[] Instruction = new byte[] { parameter, GetCommandCode(command) };
-
-            this._instructions[Instruction[PHENOTYPE_INSTRUCTION_CODON]](Instruction[PHENOTYPE_DATA_CODON]);
+            this._instructions[GetCommandCode(command)](parameter);
         }
 
         /// <summary>
@@ -764,21 +762,21 @@ namespace Bioverse
 
         private byte _safeChromosomePointer()
         {
-            if ((int)this._phenoType[BASE_CHROMOSOME]
+            if (this._phenoType[BASE_CHROMOSOME]
                     [CHROMOSOME_POINTER][ADDRESS_CODON]
                     >= this._phenoType.GetLength(0))
             {
                 return 0;
             }
             else
-                return (byte)this._phenoType
+                return this._phenoType
                     [BASE_CHROMOSOME]
                     [CHROMOSOME_POINTER][ADDRESS_CODON];
         }
 
         private byte _safeChromosomePointer(byte param)
         {
-            if ((int)param >= this._phenoType.GetLength(0))
+            if (param >= this._phenoType.GetLength(0))
             {
                 return 0;
             }
@@ -788,14 +786,14 @@ namespace Bioverse
 
         private byte _safeStackCodonPointer(int Suffix)
         {
-            if ((int)this._phenoType[BASE_CHROMOSOME]
+            if (this._phenoType[BASE_CHROMOSOME]
                     [STACK_POINTER]
                     [ADDRESS_CODON] + Suffix < 0)
             {
                 return 0;
             }
             else
-                return (byte)((int)this._phenoType[BASE_CHROMOSOME]
+                return (byte)(this._phenoType[BASE_CHROMOSOME]
                     [STACK_POINTER]
                     [ADDRESS_CODON] + Suffix);
         }

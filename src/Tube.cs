@@ -159,18 +159,14 @@ namespace Bioverse {
         /// and the shared resource grid.
         /// </summary>
         public void OnDeserialization(object sender) {
-            var __serializedOrganisms = (List<Organism>)_serializedOrganisms;
-            var __serializedDeceaseds = (List<Organism>)_serializedDeceaseds;
-            var __serializedOffsprings = (List<Organism>)_serializedOffsprings;
-
             _organisms = new List<IOrganism>();
-            __serializedOrganisms.ForEach(x=> _organisms.Add(x));
+            ((List<Organism>)_serializedOrganisms).ForEach(x=> _organisms.Add(x));
 
             _offsprings = new List<IOrganism>();
-            __serializedOffsprings.ForEach(x => _offsprings.Add(x));
+            ((List<Organism>)_serializedOffsprings).ForEach(x => _offsprings.Add(x));
 
             _deceaseds = new List<IOrganism>();
-            __serializedDeceaseds.ForEach(x => _deceaseds.Add(x));
+            ((List<Organism>)_serializedDeceaseds).ForEach(x => _deceaseds.Add(x));
 
             foreach (var i in _organisms)
                 {
@@ -243,7 +239,7 @@ namespace Bioverse {
         }
 
         public List<IOrganism> GetOrganisms() {
-            return _organisms.Cast<IOrganism>().ToList();
+            return _organisms.ToList();
         }
 
         public List<IOrganism> GetDeceased() {
