@@ -11,8 +11,8 @@ namespace Bioverse
         /// </summary>
         public static Gene Base125ToBase25(IGene Base125)
         {
-            int needed = ((Base125.Codons[1] - 100) * 125) + (Base125.Codons[2] - 100);
-            Gene Base25 = new Gene((byte)Math.DivRem(needed, 625, out needed), (byte)Math.DivRem(needed, 25, out needed), (byte)needed);
+            int value = ((Base125.Codons[1] - 100) * 125) + (Base125.Codons[2] - 100);
+            Gene Base25 = new Gene((byte)Math.DivRem(value, 625, out value), (byte)Math.DivRem(value, 25, out value), (byte)value);
             // If any digit is above 24, the fallback (10,10,10) is returned, so an enzyme index is
             // always within the 25x25x25 table.
             if (Base25.Codons[0] > 24 || Base25.Codons[1] > 24 || Base25.Codons[2] > 24)
@@ -28,8 +28,8 @@ namespace Bioverse
         /// </summary>
         public static Gene Base25ToBase125(IGene Base25)
         {
-            int needed = (Base25.Codons[0] * 625) + (Base25.Codons[1] * 25) + Base25.Codons[2];
-            return new Gene(0, (byte)(Math.DivRem(needed, 125, out needed) + 100), (byte)(needed + 100));
+            int value = (Base25.Codons[0] * 625) + (Base25.Codons[1] * 25) + Base25.Codons[2];
+            return new Gene(0, (byte)(Math.DivRem(value, 125, out value) + 100), (byte)(value + 100));
         }
     }
 }

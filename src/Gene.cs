@@ -127,11 +127,11 @@ namespace Bioverse
             }
             for (int i = 0; i < GenoType.Length; i++)
             {
-                byte newAdress = GenoType[i][0].Codons[0];
+                byte newAddress = GenoType[i][0].Codons[0];
                 for (int j = 0; j < GenoType[i].Count; j++)
                 {
-                    GenoType[i][j].Codons[0] = newAdress;
-                    newAdress++;
+                    GenoType[i][j].Codons[0] = newAddress;
+                    newAddress++;
                 }
             }
         }

@@ -213,8 +213,8 @@ namespace Bioverse
                     // command code above 100 marks an enzyme gene.
                     if (this.Genotype[i][j].Codons[2] > 100)
                     {
-                        Gene geneGene = Base25Converter.Base125ToBase25(gene);
-                        this._enzymes[geneGene.Codons[0]][geneGene.Codons[1]][geneGene.Codons[2]] = true;
+                        Gene Gene25 = Base25Converter.Base125ToBase25(gene);
+                        this._enzymes[Gene25.Codons[0]][Gene25.Codons[1]][Gene25.Codons[2]] = true;
                     }
                 }
             }

@@ -675,17 +675,17 @@ namespace Bioverse
                         = DEFAULT_INSTRUCTION_CODE;
                 }
 
-                int i1 = 0;
-                while (i1 < genoType[ChromosomeIndex].Count - 1 && genoType[ChromosomeIndex][i1]
+                int firstInstruction = 0;
+                while (firstInstruction < genoType[ChromosomeIndex].Count - 1 && genoType[ChromosomeIndex][firstInstruction]
                                      .Codons[GENOTYPE_INSTRUCTION_CODON] == CONST_CODE)
                 {
-                    i1++;
+                    firstInstruction++;
                 }
 
                 this._phenoType
                     [ChromosomeIndex]
                     [PROGRAM_POINTER][ADDRESS_CODON]
-                    = (byte)(genoType[ChromosomeIndex][i1]
+                    = (byte)(genoType[ChromosomeIndex][firstInstruction]
                             .Codons[ADDRESS_CODON] - 1);
             }
             this._initializePosition();

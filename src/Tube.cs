@@ -24,7 +24,7 @@ namespace Bioverse {
         Resource[,] _resources;
 
         Random _random;
-        object _offspingLock;
+        object _offspringLock;
         object _deceasedLock;
 
         int _rows,_columns;
@@ -128,7 +128,7 @@ namespace Bioverse {
         //Deserialization Constructor
         public Tube(SerializationInfo info,StreamingContext context) {
             _random = new Random();
-            _offspingLock = new object();
+            _offspringLock = new object();
             _deceasedLock = new object();
              // Organism lists are held as raw objects because their contents may not be
              // deserialized yet; they are only cast and used in OnDeserialization.
@@ -168,18 +168,18 @@ namespace Bioverse {
             _deceaseds = new List<IOrganism>();
             ((List<Organism>)_serializedDeceaseds).ForEach(x => _deceaseds.Add(x));
 
-            foreach (var i in _organisms)
+            foreach (var organism in _organisms)
                 {
-                i.TestTube = this;
-                i.ResourceTable = _resources;
+                organism.TestTube = this;
+                organism.ResourceTable = _resources;
             }
-            foreach (var i in _deceaseds) {
-                i.TestTube = this;
-                i.ResourceTable = _resources;
+            foreach (var organism in _deceaseds) {
+                organism.TestTube = this;
+                organism.ResourceTable = _resources;
             }
-            foreach (var i in _offsprings) {
-                i.TestTube = this;
-                i.ResourceTable = _resources;
+            foreach (var organism in _offsprings) {
+                organism.TestTube = this;
+                organism.ResourceTable = _resources;
             }
             // Regions are rebuilt from Rows and Columns on the restored grid and keep the color
             // pools that were saved.
@@ -264,12 +264,12 @@ namespace Bioverse {
             List<string> output = new List<string>();
 
             // Max throws on an empty sequence, so an empty population reports generation zero.
-            var _generation = _organisms.Count>0?_organisms.Max(x => x.Generation):0;
+            var generation = _organisms.Count>0?_organisms.Max(x => x.Generation):0;
 
             output.Add(String.Format("Number of living organisms: {0}",_organisms.Count));
-            output.Add(String.Format("# of Generations: {0}",_generation));
+            output.Add(String.Format("# of Generations: {0}",generation));
             if (_organisms.Count>0) {
-                output.Add(String.Format("Avarage genomesize: {0}", _getAvarageGenomeSize()));
+                output.Add(String.Format("Avarage genomesize: {0}", _getAverageGenomeSize()));
                 output.Add(String.Format("Total # of Resources: {0}", _getNumberOfResources()));
             }
             else {
@@ -324,7 +324,7 @@ namespace Bioverse {
             _resources = new Resource[Rows,Columns];
             _resources.Populate();
             _createDefaultRegions();
-            _offspingLock = new object();
+            _offspringLock = new object();
             _deceasedLock = new object();
             _random = new Random();
             _generateRandomResources(NumberOfResources);
@@ -362,7 +362,7 @@ namespace Bioverse {
             _resources = new Resource[Rows,Columns];
             _resources.Populate();
             _createDefaultRegions();
-            _offspingLock = new object();
+            _offspringLock = new object();
             _deceasedLock = new object();
             _random = new Random();
             _generateRandomResources(NumberOfResources);
@@ -372,13 +372,13 @@ namespace Bioverse {
         private void _createDefaultRegions() {
 
 
-            // Region anchors are derived from the column count; with 40 columns midX is 13 and
+            // Region anchors are derived from the column count; with 40 columns midY is 13 and
             // bottomY is 26.
-            var midX = (Columns / 3);
-            var bottomY = (midX*2);
+            var midY = (Columns / 3);
+            var bottomY = (midY*2);
 
-            Region r1 = new Region(midX,3,5,10,columns:Rows);
-            Region r2 = new Region(bottomY, midX, 5, 10, columns: Rows);
+            Region r1 = new Region(midY,3,5,10,columns:Rows);
+            Region r2 = new Region(bottomY, midY, 5, 10, columns: Rows);
              Region r3 = new Region(Columns - 3, bottomY, 5, 10, columns: Rows);
             r1.Resources = _resources;
             r2.Resources = _resources;
@@ -442,7 +442,7 @@ namespace Bioverse {
             int offspringCost = 0;
             // Lock needed because ProcessOrganism may run on many threads; it serializes the
             // shared Random and the offspring list.
-            lock (_offspingLock) {
+            lock (_offspringLock) {
                 Organism offspring = null;
                 if (RegionalSpawn) {
                     // The x range is 2 to Rows - 4 inclusive; Rows must be above 5 or Next throws.
@@ -497,7 +497,7 @@ namespace Bioverse {
             return total; 
         }
 
-        private double _getAvarageGenomeSize() {
+        private double _getAverageGenomeSize() {
             return _organisms.Average(x => x.CriticalMass);
         }
         private IRegion _getRegion(IOrganism organism) {
