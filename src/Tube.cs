@@ -385,7 +385,7 @@ namespace Bioverse {
             r3.Resources = _resources;
 
             if (_regions == null) {
-                r1.ColorPool = new Gene[] { new Gene(20, 10, 5), new Gene(1,10,1), new Gene(DEFAULT_CYCLE,5,DEFAULT_CYCLE) };
+                r1.ColorPool = new Gene[] { new Gene(20, 10, 5), new Gene(1,10,1), new Gene(15,5,15) };
                 r2.ColorPool = new Gene[] { new Gene(20, 10, 5), new Gene(1, 10, 1) };
                 r3.ColorPool = new Gene[] { new Gene(1, 10, 1) };
             } else {
